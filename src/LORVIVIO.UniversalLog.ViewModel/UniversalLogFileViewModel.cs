@@ -217,6 +217,10 @@ namespace LORVIVIO.UniversalLog.ViewModel
                             message.Message = "Unmatched profile end";
                         }
                     }
+                    else if (profileStartMessages.Any())
+                    {
+                        profileStartMessages.Pop();
+                    }
                 }
             }
             return newLogMessageVMs;

@@ -203,13 +203,13 @@ namespace LORVIVIO.UniversalLog.ViewModel.Tests
         public void EmptyProfileEndsTellHowLongTheirProfileTook()
         {
             IList<UniversalLogMessageViewModel> messages = Open(Message("ProfileStart", "Outer"),
-                Message("ProfileStart", "Inner", 1), Message("ProfileEnd", "", 84),
-                Message("ProfileEnd", "", 3723), Message("ProfileEnd", "", 3724), Message("ProfileEnd", "kept", 3725));
+                Message("ProfileStart", "Inner", 1), Message("ProfileStart", "Named", 2), Message("ProfileEnd", "kept", 3),
+                Message("ProfileEnd", "", 84), Message("ProfileEnd", "", 3723), Message("ProfileEnd", "", 3724));
 
-            Assert.Equal("Inner took: 1m 23.000s", messages[2].Message);
-            Assert.Equal("Outer took: 1h 02m 03.000s", messages[3].Message);
-            Assert.Equal("Unmatched profile end", messages[4].Message);
-            Assert.Equal("kept", messages[5].Message);
+            Assert.Equal("kept", messages[3].Message);
+            Assert.Equal("Inner took: 1m 23.000s", messages[4].Message);
+            Assert.Equal("Outer took: 1h 02m 03.000s", messages[5].Message);
+            Assert.Equal("Unmatched profile end", messages[6].Message);
         }
     }
 }

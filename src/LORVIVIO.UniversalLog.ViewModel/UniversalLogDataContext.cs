@@ -220,7 +220,7 @@ namespace LORVIVIO.UniversalLog.ViewModel
         public void CloseAllFiles()
         {
             _loadedFilesViewModels.Clear();
-            _allMessages.Clear();
+            AllMessages = new List<UniversalLogMessageViewModel>();
 
             if ( UnloadedFiles != null )
             {

@@ -164,6 +164,7 @@ namespace LORVIVIO.UniversalLog.ViewModel.Tests
             Assert.False(_context.AnyFilesLoaded);
             Assert.Empty(_context.AllMessages);
             Assert.Empty(_context.LoadedFileViewModels);
+            Assert.All(_context.LogLevelCounts, c => Assert.Equal(0, c.TotalCount));
         }
 
         [Fact]

@@ -144,23 +144,31 @@ namespace LORVIVIO.UniversalLog.ViewModel
 
             // Find the files in the filepath collection that actually need to be opened (the view model may already exist).
             IList<string> notOpenedFiles = filepaths.Except(_loadedFilesViewModels.Select(item => item.Filepath)).ToList();
-            foreach (string file in notOpenedFiles)
+            IList<string> openedFiles = new List<string>();
+            try
             {
-                UniversalLogFileViewModel vm = new UniversalLogFileViewModel(file);
-                vm.OpenFile();
-                
-                _loadedFilesViewModels.Add(vm);
-                newAllMessageCollection.AddRange(vm.Messages);
+                foreach (string file in notOpenedFiles)
+                {
+                    UniversalLogFileViewModel vm = new UniversalLogFileViewModel(file);
+                    vm.OpenFile();
+
+                    _loadedFilesViewModels.Add(vm);
+                    newAllMessageCollection.AddRange(vm.Messages);
+                    openedFiles.Add(file);
+                }
             }
-
-            AllMessages = newAllMessageCollection;
-
-            if ( LoadedFiles != null )
+            finally
             {
-                LoadedFiles(this, new UlogLoadedEventArgs(notOpenedFiles));
-            }
+                // Publish the files opened so far, also when one of them could not be opened.
+                AllMessages = newAllMessageCollection;
 
-            NotifyPropertyChanged("AnyFilesLoaded");
+                if ( LoadedFiles != null )
+                {
+                    LoadedFiles(this, new UlogLoadedEventArgs(openedFiles));
+                }
+
+                NotifyPropertyChanged("AnyFilesLoaded");
+            }
         }
 
         /// <summary>

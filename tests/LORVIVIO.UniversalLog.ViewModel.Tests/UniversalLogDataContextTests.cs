@@ -115,10 +115,19 @@ namespace LORVIVIO.UniversalLog.ViewModel.Tests
         }
 
         [Fact]
-        public void OpeningAMissingPathThrows()
+        public void OpeningAMissingPathThrowsAndKeepsTheFilesOpenedBeforeIt()
         {
+            Open(Message("Info", "old"));
+            string second = WriteLog("second.ulog", Message("Info", "two"));
+            IList<string> loaded = null;
+            _context.LoadedFiles += (sender, args) => loaded = args.Filepaths;
+
             Assert.Throws<FileNotFoundException>(() =>
-                _context.OpenFiles(new[] { Path.Combine(_folder, "missing.ulog") }, false));
+                _context.OpenFiles(new[] { second, Path.Combine(_folder, "missing.ulog") }, false));
+
+            Assert.Equal(new[] { second }, loaded);
+            Assert.Equal(new[] { second }, _context.LoadedFileViewModels.Select(vm => vm.Filepath));
+            Assert.Equal(new[] { "two" }, _context.AllMessages.Select(m => m.Message));
         }
 
         [Fact]

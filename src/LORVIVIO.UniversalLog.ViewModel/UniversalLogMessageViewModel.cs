@@ -157,7 +157,7 @@ namespace LORVIVIO.UniversalLog.ViewModel
                     decodedMessage.AppendLine(line);
                 }
                 decodedMessage.AppendLine("...");
-                decodedMessage.AppendFormat("<<message longer than {0} lines was truncated>>", (uint)100);
+                decodedMessage.AppendFormat("<<message longer than {0} lines was truncated>>", 100);
             }
             else
             {

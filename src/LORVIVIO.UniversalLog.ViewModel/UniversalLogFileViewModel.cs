@@ -82,10 +82,8 @@ namespace LORVIVIO.UniversalLog.ViewModel
         /// Loads a logfile or zip file of logfiles.
         /// </summary>
         /// <returns></returns>
-        private IList<UniversalLogMessageViewModel> LoadFile(object parameter)
+        private IList<UniversalLogMessageViewModel> LoadFile(string filepath)
         {
-            string filepath = (string)parameter;
-
             string extension = Path.GetExtension(filepath);
             if (extension == ".ulogzip")
             {

@@ -246,8 +246,7 @@ namespace LORVIVIO.UniversalLog.ViewModel
         /// <returns></returns>
         public bool ContainsItemsWithLogLevel(LogLevel level)
         {
-            bool exists = AllMessages.Any(item => item.Level == level);
-            return exists;
+            return AllMessages.Any(item => item.Level == level);
         }
 
         #endregion // Methods
